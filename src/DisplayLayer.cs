@@ -25,5 +25,8 @@ namespace MiraTro
 		MapLayer4Sprites,
 		MapForeground,
 		UI,
+		Effects,
+		MenuContent,
+		MapSomethingInWalker,
 	}
 }
