@@ -384,6 +384,7 @@ namespace MiraTro
             // Restores the player's music setting after gameplay muted it.
             EnableMusic(MusicOn);
             SwitchToGameMode(GameMode.Title);
+            UpdatePlayerHiscoreDisplay();
             ShowHiscoreSprites(true);
         }
 
