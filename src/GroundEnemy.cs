@@ -92,7 +92,7 @@ namespace MiraTro
                         this.SpawnShot(enemyMapPos, enemyMapHeight, tmp2, tmp3, 1.0f * this.myLevelManager.MyManager.GetLevelProgressSpeedFactor());
                         if (this.myLevelManager.MyGame.SfxOn) { this.myLevelManager.MyGame.EnemyFireShotSound.Play(); }
                     }
-                    else if (this.Type == GroundEnemyType.Turret4 && enemyMapPos.X <= this.myLevelManager.PlayerOffsetMapPosition.X && enemyMapPos.Y <= this.myLevelManager.PlayerOffsetMapPosition.Y)
+                    else if (this.Type == GroundEnemyType.Turret4 && enemyMapPos.X <= this.myLevelManager.PlayerOffsetMapPosition.X && enemyMapPos.Y >= this.myLevelManager.PlayerOffsetMapPosition.Y)
                     {
                         Vector3 tmp = new Vector3(this.myLevelManager.PlayerOffsetMapPosition.X - enemyMapPos.X, this.myLevelManager.PlayerOffsetMapPosition.Y - enemyMapPos.Y, this.myLevelManager.PlayerMapHeight - enemyMapHeight);
                         tmp.Normalize();
