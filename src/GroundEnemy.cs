@@ -193,6 +193,8 @@ namespace MiraTro
                             aShot.UnprepareItem();
                             this.shots.RemoveAt(i);
                             this.myLevelManager.DestroyPlayer();
+                            // DestroyPlayer unprepares every enemy, which empties this list.
+                            break;
                         }
                     }
                 }
@@ -244,6 +246,7 @@ namespace MiraTro
                             aMissile.UnprepareItem();
                             this.missiles.RemoveAt(i);
                             this.myLevelManager.DestroyPlayer();
+                            break;
                         }
                     }
                 }
