@@ -1,8 +1,10 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using MiraTro;
@@ -35,7 +37,7 @@ namespace MiraTro.Tests
             string shipped = Path.Combine(AppContext.BaseDirectory, "../../../src/Levels");
             for (int n = 1; n <= 10; n++)
             {
-                string from = levels == null ? Path.Combine(shipped, "level" + n + ".tmx") : Path.Combine(AppContext.BaseDirectory, "TestLevels", levels + ".tmx");
+                string from = levels == null ? Path.Combine(shipped, "level" + n + ".tmx") : Path.Combine(AppContext.BaseDirectory, "Levels", levels + ".tmx");
                 File.Copy(from, Path.Combine(levelDir, "level" + n + ".tmx"));
             }
             WorkDir = Directory.CreateDirectory(Path.Combine(root, "bin", "Debug")).FullName;
@@ -49,6 +51,11 @@ namespace MiraTro.Tests
         public MapManagerGameComponent Map => Game.Components.OfType<MapManagerGameComponent>().Single();
 
         public LevelManager Level => (LevelManager)typeof(MapManagerGameComponent).GetField("levelManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Map);
+
+        public GameComponent Ui => Game.Components.OfType<GameComponent>().Single(c => c.GetType().Name == "UiManagerGameComponent");
+
+        /// <summary>How many items a list of the level manager holds, for example "playerShots".</summary>
+        public int Count(string list) => Get<IList>(Level, list).Count;
 
         public static T Get<T>(object owner, string field) => (T)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
 
