@@ -6,8 +6,6 @@ using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
-using MiraTro;
 using Xunit;
 
 // One game runs at a time: MonoGame keeps the window, the keyboard and the media player in statics.
@@ -59,13 +57,20 @@ namespace MiraTro.Tests
 
         public static T Get<T>(object owner, string field) => (T)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
 
-        public static void Set(object owner, string field, object value) => owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).SetValue(owner, value);
-
         /// <summary>Runs frames with the given keys held.</summary>
         public void Frame(int count = 1, params Keys[] held)
         {
             setKeys.Invoke(null, new object[] { held.ToList() });
             for (int i = 0; i < count; i++) Game.RunOneFrame();
+        }
+
+        /// <summary>Runs frames until the condition holds, at most limit frames; returns how many ran.</summary>
+        public int Until(Func<bool> condition, int limit, params Keys[] held)
+        {
+            int n = 0;
+            while (!condition() && n < limit) { Frame(1, held); n++; }
+            Assert.True(condition(), "not reached in " + limit + " frames");
+            return n;
         }
 
         /// <summary>A press: one frame held, one frame released.</summary>
@@ -86,7 +91,6 @@ namespace MiraTro.Tests
 
         public void Dispose()
         {
-            MediaPlayer.Stop();
             Game.Dispose();
             Directory.SetCurrentDirectory(oldDir);
         }

@@ -12,15 +12,6 @@ namespace MiraTro.Tests
     {
         private static bool Visible(object owner, string sprite) => GameDriver.Get<SpriteGameVisual>(owner, sprite).Visible;
 
-        /// <summary>Runs frames until the condition holds, at most limit frames; returns how many ran.</summary>
-        private static int Until(GameDriver d, System.Func<bool> condition, int limit, params Keys[] held)
-        {
-            int n = 0;
-            while (!condition() && n < limit) { d.Frame(1, held); n++; }
-            Assert.True(condition(), "not reached in " + limit + " frames");
-            return n;
-        }
-
         [Fact]
         public void QuitOnTheTitleEndsTheGameAndWritesTheHiscore()
         {
@@ -129,7 +120,7 @@ namespace MiraTro.Tests
                 int structure = System.Array.FindIndex(d.Level.MapTileItems, t => t != null && t.Type == MapItemType.EnemyStructure);
                 d.Frame(1, Keys.K);
                 Assert.Equal(1, d.Count("playerShots"));
-                Until(d, () => d.Count("largeExplosions") == 1, 10, Keys.K);
+                d.Until(() => d.Count("largeExplosions") == 1, 10, Keys.K);
                 Assert.Equal(MapItemType.Floor, d.Level.MapTileItems[structure].Type);
                 Assert.Equal(new Rectangle(112, 0, 16, 16), d.Level.MapTileItems[structure].Sprite.SourceRectangle);
                 Assert.Equal(25, d.Map.RequestedPlayerScore);
@@ -167,7 +158,7 @@ namespace MiraTro.Tests
                 d.Frame(sink * 7, Keys.S);          // a missile climbs slowly: meet it low
                 d.Frame(1);
                 Assert.Equal(fired, Fired(d, list).Count);
-                Until(d, () => d.Map.EndRestartLevelFrameCounter > 0, 600);
+                d.Until(() => d.Map.EndRestartLevelFrameCounter > 0, 600);
                 Assert.Equal(1, d.Count("largeExplosions"));
             }
         }
@@ -181,10 +172,10 @@ namespace MiraTro.Tests
                 var plane = (EnemyAirCollider)((AirEnemy)GameDriver.Get<IList>(d.Level, "airEnemyList")[0]).MapItem;
                 Vector2 from = plane.GetPosition();
                 Assert.Equal(11f, plane.GetHeight());
-                Until(d, () => plane.Phase == AirEnemyColliderPhase.Attack, 10);
+                d.Until(() => plane.Phase == AirEnemyColliderPhase.Attack, 10);
                 Assert.Equal(17f, plane.TargetHeight);
                 Assert.InRange(plane.GetHeight(), 13f, 21f);
-                Until(d, () => d.Map.EndRestartLevelFrameCounter > 0, 200);
+                d.Until(() => d.Map.EndRestartLevelFrameCounter > 0, 200);
                 Assert.True((plane.GetPosition() - from).Length() > 20f);
             }
         }
@@ -196,9 +187,9 @@ namespace MiraTro.Tests
             {
                 d.StartGame();
                 d.Frame(31, Keys.S);
-                Until(d, () => d.Map.CurrentPlayerScore == 25, 60, Keys.K);
+                d.Until(() => d.Map.CurrentPlayerScore == 25, 60, Keys.K);
                 d.Frame(31, Keys.W);
-                Until(d, () => d.Map.EndRestartLevelFrameCounter > 0, 60, Keys.D);   // into the wall on layer 2
+                d.Until(() => d.Map.EndRestartLevelFrameCounter > 0, 60, Keys.D);   // into the wall on layer 2
                 LevelManager crashed = d.Level;
                 Assert.Equal(1, d.Count("largeExplosions"));
                 d.Frame(179);
@@ -211,7 +202,7 @@ namespace MiraTro.Tests
                 Assert.Contains(d.Level.MapTileItems, t => t != null && t.Type == MapItemType.EnemyStructure);
                 for (int life = 2; life >= 1; life--)
                 {
-                    Until(d, () => d.Map.EndRestartLevelFrameCounter > 0, 400, Keys.D);
+                    d.Until(() => d.Map.EndRestartLevelFrameCounter > 0, 400, Keys.D);
                     d.Frame(182);
                 }
                 Assert.Equal(GameMode.GameOver, d.Game.CurrentGameMode);
@@ -229,7 +220,7 @@ namespace MiraTro.Tests
                 for (int level = 1; level <= 10; level++)
                 {
                     Assert.Equal(level, d.Map.CurrentPlayerLevel);
-                    int frames = Until(d, () => d.Map.EndLevelOrGameActiveFrameCounter > 0, 7000);
+                    int frames = d.Until(() => d.Map.EndLevelOrGameActiveFrameCounter > 0, 7000);
                     Assert.InRange(frames, 6666, 6668);     // 0.00015 of the way a frame
                     Assert.True(Visible(d.Map, "stageClearSprite"));
                     Assert.False(d.Map.AllowUserInput);
@@ -274,7 +265,7 @@ namespace MiraTro.Tests
             {
                 d.StartGame();
                 d.Frame(31, Keys.S);
-                Until(d, () => d.Map.CurrentPlayerScore == 25, 60, Keys.K);
+                d.Until(() => d.Map.CurrentPlayerScore == 25, 60, Keys.K);
                 d.Frame();
                 Assert.Equal(25, d.Game.Hiscore);
                 d.Press(Keys.P);

@@ -49,9 +49,7 @@ namespace MiraTro.Tests
                 d.StartGame();
                 d.Frame(sinkFrames, Keys.S);
                 d.Frame(1, Keys.K);
-                int frames = 0;
-                while (d.Count(explosions) == 0 && frames++ < 20) d.Frame();
-                Assert.Equal(1, d.Count(explosions));
+                d.Until(() => d.Count(explosions) == 1, 20);
                 Assert.Equal(points, d.Map.RequestedPlayerScore);
                 Assert.Equal(0, d.Map.EndRestartLevelFrameCounter);
                 if (level == "turret")
@@ -149,7 +147,7 @@ namespace MiraTro.Tests
         {
             using (var d = new GameDriver())
             {
-                var missile = new EnemyMissile { };
+                var missile = new EnemyMissile();
                 missile.PrepareItem(d.Game);
                 missile.Speed = 1f;
                 missile.Move(new Vector2(100f, 0f), 10f);
