@@ -1,7 +1,3 @@
-using System.Diagnostics;
-using System.IO;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 using Xunit;
 
 namespace MiraTro.Tests
@@ -41,6 +37,18 @@ namespace MiraTro.Tests
             using (var game = new GameProcess("f=yes"))
             {
                 Assert.NotEqual("960x864", game.Size);
+            }
+        }
+
+        [Fact]
+        public void QuitOnTheTitleEndsTheGameAndWritesTheHiscore()
+        {
+            using (var game = new GameProcess("", hiscore: "55"))
+            {
+                game.Press("a");
+                game.Press("k");
+                Assert.Equal(0, game.ExitCode());
+                Assert.Equal("55", game.HiscoreFile);
             }
         }
     }

@@ -13,18 +13,6 @@ namespace MiraTro.Tests
         private static bool Visible(object owner, string sprite) => GameDriver.Get<SpriteGameVisual>(owner, sprite).Visible;
 
         [Fact]
-        public void QuitOnTheTitleEndsTheGameAndWritesTheHiscore()
-        {
-            using (var game = new GameProcess("", hiscore: "55"))
-            {
-                game.Press("a");
-                game.Press("k");
-                Assert.Equal(0, game.ExitCode());
-                Assert.Equal("55", game.HiscoreFile);
-            }
-        }
-
-        [Fact]
         public void HelpOpensFromTheTitleAndKReturns()
         {
             using (var d = new GameDriver())
