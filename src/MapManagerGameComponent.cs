@@ -985,12 +985,13 @@ namespace MiraTro
 
 		/// <summary>
 		/// Rebuilds the level for the current level number and resets the per level state; the
-		/// score stays as it is and is stored as the level start score.
+		/// score stays as it is, and the requested score, which the shown one may still be rolling
+		/// up to, is stored as the level start score.
 		/// </summary>
 		private void RestartLevel()
 		{
 			// remember score at level start
-			levelStartPlayerScore = CurrentPlayerScore;
+			levelStartPlayerScore = RequestedPlayerScore;
 
 			// remove all map obtained during last level
 			if (levelManager != null)

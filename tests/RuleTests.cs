@@ -61,6 +61,25 @@ namespace MiraTro.Tests
             }
         }
 
+        [Fact]
+        public void ALifeLostAfterAStageClearKeepsThePointsStillRollingUpWhenItEnded()
+        {
+            using (var d = new GameDriver("crash"))
+            {
+                d.StartGame();
+                d.Frame(31, Keys.S);
+                d.Until(() => d.Map.RequestedPlayerScore == 25, 60, Keys.K);
+                d.Map.EndLevelOrGameActiveFrameCounter = 1;     // the goal is reached now
+                d.Frame(2);
+                Assert.Equal((2, 25), (d.Map.CurrentPlayerLevel, d.Map.RequestedPlayerScore));
+                Assert.True(d.Map.CurrentPlayerScore < 25);
+                d.Frame(300);
+                d.Until(() => d.Map.EndRestartLevelFrameCounter > 0, 400, Keys.D);
+                d.Frame(180);
+                Assert.Equal((2, 25, 25), (d.Map.CurrentPlayerLives, d.Map.CurrentPlayerScore, d.Map.RequestedPlayerScore));
+            }
+        }
+
         [Theory]
         [InlineData(0f, 2)]
         [InlineData(6.9f, 2)]
