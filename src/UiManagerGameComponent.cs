@@ -35,8 +35,8 @@ namespace MiraTro
         /// </summary>
         private KeysPressedLast lastMenuInputKey;
         /// <summary>
-        /// False from the moment a key triggers an action until that same key is released. Every
-        /// menu branch below checks it, so a held key never repeats.
+        /// False from the moment a key triggers an action, or fire is held in play, until that
+        /// same key is released. Every menu branch below checks it, so a held key never repeats.
         /// </summary>
         private bool lastMenuInputReleased = true;
 
@@ -409,6 +409,14 @@ namespace MiraTro
             {
                 lastMenuInputKey = KeysPressedLast.None;
                 lastMenuInputReleased = true;
+            }
+
+            // Fire held in play is latched too, so the screen that play switches to does not take
+            // it as a press.
+            if (myGame.CurrentGameMode == GameMode.Ingame && myGame.FirePressed)
+            {
+                lastMenuInputKey = KeysPressedLast.FirePressedLast;
+                lastMenuInputReleased = false;
             }
 
             // Each mode block sets the latch before it calls a Switch* or StartNewGame method.

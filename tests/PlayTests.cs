@@ -191,9 +191,10 @@ namespace MiraTro.Tests
                 for (int life = 2; life >= 1; life--)
                 {
                     d.Until(() => d.Map.EndRestartLevelFrameCounter > 0, 400, Keys.D);
-                    d.Frame(182);
+                    d.Frame(182, Keys.K);           // fire held from play is no press on game over
                 }
                 Assert.Equal(GameMode.GameOver, d.Game.CurrentGameMode);
+                d.Frame();
                 d.Press(Keys.K);
                 Assert.Equal(GameMode.Title, d.Game.CurrentGameMode);
             }
