@@ -748,7 +748,7 @@ namespace MiraTro
                     int tileNr = tmpItem.TileNr;
 
                     // Only tile 198 gets a collider, a shadow and its ranges. Other air tile
-                    // numbers leave MapItem and MapItemShadow null.
+                    // numbers leave MapItem and MapItemShadow null and are not listed.
                     if (tileNr == 198)
                     {
                         // For this thing create a standard collider
@@ -782,7 +782,7 @@ namespace MiraTro
                     enemy.mapTileItemIndex = i;
                     enemy.Prepare(this);
 
-                    this.airEnemyList.Add(enemy);
+                    if (enemy.MapItem != null) this.airEnemyList.Add(enemy);
 
                     // Now destroy tile ! We do not want it -_-
                     if (this.MapTileItems[i].Sprite != null)

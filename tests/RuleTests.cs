@@ -20,7 +20,8 @@ namespace MiraTro.Tests
                     MapItemType.EnemyStructure, MapItemType.EnemyStructure, MapItemType.EnemyGround, MapItemType.EnemyGround, null }, layer4.Select(t => t?.Type));
                 var ground = GameDriver.Get<IList>(d.Level, "groundEnemyList").Cast<GroundEnemy>().Select(g => g.Type);
                 Assert.Equal(new[] { GroundEnemyType.Turret1, GroundEnemyType.RocketLauncher1 }, ground);
-                Assert.Equal(1, d.Count("airEnemyList"));
+                Assert.Equal(1, d.Count("airEnemyList"));      // air tile 199 makes no enemy
+                d.Frame(300);                                   // and play runs past it
             }
         }
 
