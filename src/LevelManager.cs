@@ -788,6 +788,7 @@ namespace MiraTro
                     if (this.MapTileItems[i].Sprite != null)
                     {
                         this.MapTileItems[i].Sprite.Visible = false;
+                        this.MyGame.Components.Remove(this.MapTileItems[i].Sprite);
                         this.MapTileItems[i].Sprite = null;
                     }
                     // The tile slot is cleared, so the nearest-tile search and the sprite loops no
