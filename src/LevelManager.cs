@@ -167,7 +167,7 @@ namespace MiraTro
 
             if (this.MyGame.CurrentGameMode == GameMode.Ingame)
             {
-                if (this.MyManager.AllowUserInput == true)
+                if (this.MyManager.AllowUserInput == true && this.isValidLevelLoaded == true)
                 {
                     // Spawn a player shot when fire is pressed and the cooldown has run out
                     if (this.shotFrameInterval == 0)
@@ -462,8 +462,10 @@ namespace MiraTro
             }
             catch (Exception exc)
             {
-                // Any parse or file error ends up here. The method returns false and leaves
-                // whatever was built up to that point.
+                // Any parse or file error ends up here. The method clears the flag, so the
+                // per-frame updates skip the level, returns false and leaves whatever was built up
+                // to that point.
+                this.isValidLevelLoaded = false;
                 return false;
             }
             finally

@@ -25,6 +25,18 @@ namespace MiraTro.Tests
             }
         }
 
+        [Fact]
+        public void AMalformedLevelLoadsAsInvalidAndPlayGoesOnWithoutIt()
+        {
+            using (var d = new GameDriver("malformed"))
+            {
+                d.StartGame();
+                Assert.False(d.Level.IsValidLevelLoaded);
+                d.Frame(60, Keys.K);
+                Assert.Equal(GameMode.Ingame, d.Game.CurrentGameMode);
+            }
+        }
+
         [Theory]
         [InlineData(2, true)]       // 17.7 is 3.7 above the wall on layer 2: a crash
         [InlineData(3, false)]      // 18.05 is 4.05 above it: clear
