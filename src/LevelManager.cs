@@ -105,14 +105,17 @@ namespace MiraTro
         /// </summary>
         public void SubUnprepare()
         {
-            // Remove all the visual sprites
-            foreach (MapTileItem mti in this.MapTileItems)
+            // Remove all the visual sprites; a level file that failed to load may have left none
+            if (this.MapTileItems != null)
             {
-                if (mti != null)
+                foreach (MapTileItem mti in this.MapTileItems)
                 {
-                    if (mti.Sprite != null)
+                    if (mti != null)
                     {
-                        this.MyGame.Components.Remove(mti.Sprite);
+                        if (mti.Sprite != null)
+                        {
+                            this.MyGame.Components.Remove(mti.Sprite);
+                        }
                     }
                 }
             }
