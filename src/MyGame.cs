@@ -325,10 +325,9 @@ namespace MiraTro
             int drawXoffset = 0;
             int drawYoffset = 0;
 
-            // A square or wide window is limited by height and a tall one by width. A wide window
-            // that is shorter than 10:9 gives width-limited drawing and could overflow. That
-            // cannot happen, because width is only recalculated when width is at least height.
-            if (realScreenWidth >= realScreenHeight)
+            // A window at least as wide as 10:9 is limited by height and a narrower one by width,
+            // so the picture never overflows the window.
+            if (realScreenWidth * gbScreenHeight >= realScreenHeight * gbScreenWidth)
             {
                 drawWidth = (realScreenHeight / gbScreenHeight) * gbScreenWidth;
                 drawXoffset = (int)((realScreenWidth - drawWidth) / 2);
