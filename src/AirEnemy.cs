@@ -654,7 +654,7 @@ namespace MiraTro
                 MapItems[i].HitPoints = 1;
 
                 MapItems[i].Sprite = new SpriteGameVisual(myGame);
-                MapItems[i].Sprite.DrawOrder = (int)DisplayLayer.MapSomethingInWalker;
+                MapItems[i].Sprite.DrawOrder = (int)DisplayLayer.MapFlyingItems;
                 MapItems[i].Sprite.Enabled = false;
                 MapItems[i].Sprite.UpdateOrder = 1;
                 MapItems[i].Sprite.SourceImage = myGame.TilesTexture;
@@ -1243,7 +1243,7 @@ namespace MiraTro
                 MapItems[i].HitPoints = 1;
 
                 MapItems[i].Sprite = new SpriteGameVisual(myGame);
-                MapItems[i].Sprite.DrawOrder = (int)DisplayLayer.MapSomethingInWalker;
+                MapItems[i].Sprite.DrawOrder = (int)DisplayLayer.MapFlyingItems;
                 MapItems[i].Sprite.Enabled = false;
                 MapItems[i].Sprite.UpdateOrder = 1;
                 MapItems[i].Sprite.SourceImage = myGame.TilesTexture;
@@ -1356,7 +1356,7 @@ namespace MiraTro
                 MapItems[i].HitPoints = 1;
 
                 MapItems[i].Sprite = new SpriteGameVisual(myGame);
-                MapItems[i].Sprite.DrawOrder = (int)DisplayLayer.MapSomethingInWalker;
+                MapItems[i].Sprite.DrawOrder = (int)DisplayLayer.MapFlyingItems;
                 MapItems[i].Sprite.Enabled = false;
                 MapItems[i].Sprite.UpdateOrder = 1;
                 MapItems[i].Sprite.SourceImage = myGame.TilesTexture;

@@ -27,6 +27,6 @@ namespace MiraTro
 		UI,
 		Effects,
 		MenuContent,
-		MapSomethingInWalker,
+		MapFlyingItems,
 	}
 }

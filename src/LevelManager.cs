@@ -210,7 +210,7 @@ namespace MiraTro
             // Update map sprites [Must be done last]
             this.UpdateMapBasedOnMapCenterPosition();
             // Update playerShots
-            this.UpdatePlayerShotpBasedOnMapCenterPosition();
+            this.UpdatePlayerShotBasedOnMapCenterPosition();
             // Update Larger Explosion
             this.UpdateLargeExplosionBasedOnMapCenterPosition();
             // Update Medium Explosion
@@ -975,7 +975,7 @@ namespace MiraTro
         }
 
         // Move all playershots around according to the MapCenter position
-        private void UpdatePlayerShotpBasedOnMapCenterPosition()
+        private void UpdatePlayerShotBasedOnMapCenterPosition()
         {
             if (this.playerShots.Count > 0)
             {
