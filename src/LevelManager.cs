@@ -413,14 +413,14 @@ namespace MiraTro
         {
             for (int i = 0; i < this.airEnemyList.Count; i++)
             {
-                AirEnemy obj = this.airEnemyList[i];
+                AirEnemy enemy = this.airEnemyList[i];
 
                 // An air enemy within 8 units in 2D and 4 units in height counts as a crash. The
                 // check repeats for every air enemy, so one frame can call DestroyPlayer more than
                 // once.
-                if ((this.PlayerOffsetMapPosition - obj.MapItem.GetPosition()).Length() < 8.0f)
+                if ((this.PlayerOffsetMapPosition - enemy.MapItem.GetPosition()).Length() < 8.0f)
                 {
-                    if (Math.Abs(this.PlayerMapHeight - obj.MapItem.GetHeight()) <= 4.0f)
+                    if (Math.Abs(this.PlayerMapHeight - enemy.MapItem.GetHeight()) <= 4.0f)
                     {
                         DestroyPlayer();
                     }
@@ -653,17 +653,17 @@ namespace MiraTro
             // Scan for Ground Enemies
             for (int i = 0; i < this.MapTileItems.Length; i++)
             {
-                MapTileItem tmpItem = this.MapTileItems[i];
+                MapTileItem tileItem = this.MapTileItems[i];
 
-                if (tmpItem == null)
+                if (tileItem == null)
                     continue;
 
-                if (tmpItem.Type == MapItemType.EnemyGround)
+                if (tileItem.Type == MapItemType.EnemyGround)
                 {
                     // Found item !
                     GroundEnemy enemy = new GroundEnemy();
                     GroundEnemyType type = GroundEnemyType.None;
-                    int tileNr = tmpItem.TileNr;
+                    int tileNr = tileItem.TileNr;
 
                     switch (tileNr)
                     {
@@ -736,12 +736,12 @@ namespace MiraTro
             // Scan for Air Enemies
             for (int i = 0; i < this.MapTileItems.Length; i++)
             {
-                MapTileItem tmpItem = this.MapTileItems[i];
+                MapTileItem tileItem = this.MapTileItems[i];
 
-                if (tmpItem == null)
+                if (tileItem == null)
                     continue;
 
-                if (tmpItem.Type == MapItemType.EnemyAir)
+                if (tileItem.Type == MapItemType.EnemyAir)
                 {
                     // Found item !
                     AirEnemy enemy = new AirEnemy();
@@ -750,7 +750,7 @@ namespace MiraTro
                     enemy.MapItem = null;
 
                     // Switch by tile nr given
-                    int tileNr = tmpItem.TileNr;
+                    int tileNr = tileItem.TileNr;
 
                     // Only tile 198 gets a collider, a shadow and its ranges. Other air tile
                     // numbers leave MapItem and MapItemShadow null and are not listed.
@@ -758,29 +758,29 @@ namespace MiraTro
                     {
                         // For this thing create a standard collider
                         // Prepare the logic MapItem for this visual => connect visual -> logic
-                        EnemyAirCollider tmpMapItemLogic = new EnemyAirCollider();
-                        tmpMapItemLogic.PrepareItem(this.MyGame);
-                        tmpMapItemLogic.Phase = AirEnemyColliderPhase.None;
+                        EnemyAirCollider collider = new EnemyAirCollider();
+                        collider.PrepareItem(this.MyGame);
+                        collider.Phase = AirEnemyColliderPhase.None;
                         // The collider sits at the tile center and 4 units above the tile's layer
                         // height.
-                        tmpMapItemLogic.SetPosition(tmpItem.Position + new Vector2(8.0f, 12.0f));
-                        tmpMapItemLogic.SetHeight(tmpItem.Height + 4.0f);
-                        tmpMapItemLogic.Show(true);
+                        collider.SetPosition(tileItem.Position + new Vector2(8.0f, 12.0f));
+                        collider.SetHeight(tileItem.Height + 4.0f);
+                        collider.Show(true);
 
                         enemy.LastShotCounter = 0;
                         enemy.MaxShotCounter = 300;
                         enemy.ViewRange = (5.0f * 16.0f);
                         enemy.DieRange = (15.0f * 16.0f);
                         
-                        enemy.MapItem = tmpMapItemLogic;
+                        enemy.MapItem = collider;
 
-                        GenericAirShadow tmpGenShadow = new GenericAirShadow();
-                        tmpGenShadow.PrepareItem(this.MyGame);
-                        tmpGenShadow.SetPosition(tmpItem.Position + new Vector2(8.0f, 12.0f));
+                        GenericAirShadow shadow = new GenericAirShadow();
+                        shadow.PrepareItem(this.MyGame);
+                        shadow.SetPosition(tileItem.Position + new Vector2(8.0f, 12.0f));
                         // The shadow stays at height 0 under the collider's 2D position.
-                        tmpGenShadow.SetHeight(0.0f);
+                        shadow.SetHeight(0.0f);
 
-                        enemy.MapItemShadow = tmpGenShadow;
+                        enemy.MapItemShadow = shadow;
                     }
 
                     // Add to the list
@@ -1150,19 +1150,19 @@ namespace MiraTro
 
         private void SpawnLargeExplosion(Vector2 mapPosition, float mapHeight)
         {
-            LargeExplosion ps = new LargeExplosion();
-            ps.PrepareItem(this.MyGame);
+            LargeExplosion le = new LargeExplosion();
+            le.PrepareItem(this.MyGame);
 
-            ps.SetPosition(mapPosition);
-            ps.SetHeight(mapHeight);
+            le.SetPosition(mapPosition);
+            le.SetHeight(mapHeight);
 
             // Auto play
-            ps.IsPlaying = true;
+            le.IsPlaying = true;
 
             // Start at index 0
             // ... we are auto playing
 
-            this.largeExplosions.Add(ps);
+            this.largeExplosions.Add(le);
         }
 
         // Move all largeExplosions around according to the MapCenter position
@@ -1208,19 +1208,19 @@ namespace MiraTro
 
         private void SpawnMediumExplosion(Vector2 mapPosition, float mapHeight)
         {
-            MediumExplosion ps = new MediumExplosion();
-            ps.PrepareItem(this.MyGame);
+            MediumExplosion me = new MediumExplosion();
+            me.PrepareItem(this.MyGame);
 
-            ps.SetPosition(mapPosition);
-            ps.SetHeight(mapHeight);
+            me.SetPosition(mapPosition);
+            me.SetHeight(mapHeight);
 
             // Auto play
-            ps.IsPlaying = true;
+            me.IsPlaying = true;
 
             // Start at index 0
             // ... we are auto playing
 
-            this.mediumExplosions.Add(ps);
+            this.mediumExplosions.Add(me);
         }
 
         // Move all mediumExplosions around according to the MapCenter position
@@ -1265,19 +1265,19 @@ namespace MiraTro
 
         private void SpawnSmallExplosion(Vector2 mapPosition, float mapHeight)
         {
-            SmallExplosion ps = new SmallExplosion();
-            ps.PrepareItem(this.MyGame);
+            SmallExplosion se = new SmallExplosion();
+            se.PrepareItem(this.MyGame);
 
-            ps.SetPosition(mapPosition);
-            ps.SetHeight(mapHeight);
+            se.SetPosition(mapPosition);
+            se.SetHeight(mapHeight);
 
             // Auto play
-            ps.IsPlaying = true;
+            se.IsPlaying = true;
 
             // Start at index 0
             // ... we are auto playing
 
-            this.smallExplosions.Add(ps);
+            this.smallExplosions.Add(se);
         }
 
         // Move all smallExplosions around according to the MapCenter position
