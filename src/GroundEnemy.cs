@@ -48,13 +48,13 @@ namespace MiraTro
             float enemyMapHeight = this.myLevelManager.MapTileItems[this.mapTileItemIndex].Height;
 
             Vector2 newDirection = this.myLevelManager.PlayerOffsetMapPosition - enemyMapPos;
-            float xxLength = newDirection.Length();
+            float playerDistance = newDirection.Length();
 
             // LastShotCounter is a cooldown in Think calls; it only counts down while nonzero, so
             // with MaxShotCounter 300 an enemy fires at most once per 301 calls.
             if(this.LastShotCounter == 0)
             {
-                if (xxLength <= this.ViewRange)
+                if (playerDistance <= this.ViewRange)
                 {
                     // The cooldown restarts whenever the player is in range, even if the type's
                     // direction test below fails and nothing is fired.
@@ -67,38 +67,38 @@ namespace MiraTro
                         // Aim vector includes height, then is normalized so the XY part and the
                         // height part together form one unit vector; the flat direction is
                         // therefore shorter than 1 when heights differ.
-                        Vector3 tmp = new Vector3(this.myLevelManager.PlayerOffsetMapPosition.X - enemyMapPos.X, this.myLevelManager.PlayerOffsetMapPosition.Y - enemyMapPos.Y, this.myLevelManager.PlayerMapHeight - enemyMapHeight);
-                        tmp.Normalize();
-                        Vector2 tmp2 = new Vector2(tmp.X, tmp.Y);
-                        float tmp3 = tmp.Z;
-                        this.SpawnShot(enemyMapPos, enemyMapHeight, tmp2, tmp3, 1.0f * this.myLevelManager.MyManager.GetLevelProgressSpeedFactor());
+                        Vector3 aim = new Vector3(this.myLevelManager.PlayerOffsetMapPosition.X - enemyMapPos.X, this.myLevelManager.PlayerOffsetMapPosition.Y - enemyMapPos.Y, this.myLevelManager.PlayerMapHeight - enemyMapHeight);
+                        aim.Normalize();
+                        Vector2 aimDirection = new Vector2(aim.X, aim.Y);
+                        float aimHeight = aim.Z;
+                        this.SpawnShot(enemyMapPos, enemyMapHeight, aimDirection, aimHeight, 1.0f * this.myLevelManager.MyManager.GetLevelProgressSpeedFactor());
                         if (this.myLevelManager.MyGame.SfxOn) { this.myLevelManager.MyGame.EnemyFireShotSound.Play(); }
                     }
                     else if (this.Type == GroundEnemyType.Turret2 && enemyMapPos.X >= this.myLevelManager.PlayerOffsetMapPosition.X && enemyMapPos.Y >= this.myLevelManager.PlayerOffsetMapPosition.Y)
                     {
-                        Vector3 tmp = new Vector3(this.myLevelManager.PlayerOffsetMapPosition.X - enemyMapPos.X, this.myLevelManager.PlayerOffsetMapPosition.Y - enemyMapPos.Y, this.myLevelManager.PlayerMapHeight - enemyMapHeight);
-                        tmp.Normalize();
-                        Vector2 tmp2 = new Vector2(tmp.X, tmp.Y);
-                        float tmp3 = tmp.Z;
-                        this.SpawnShot(enemyMapPos, enemyMapHeight, tmp2, tmp3, 1.0f * this.myLevelManager.MyManager.GetLevelProgressSpeedFactor());
+                        Vector3 aim = new Vector3(this.myLevelManager.PlayerOffsetMapPosition.X - enemyMapPos.X, this.myLevelManager.PlayerOffsetMapPosition.Y - enemyMapPos.Y, this.myLevelManager.PlayerMapHeight - enemyMapHeight);
+                        aim.Normalize();
+                        Vector2 aimDirection = new Vector2(aim.X, aim.Y);
+                        float aimHeight = aim.Z;
+                        this.SpawnShot(enemyMapPos, enemyMapHeight, aimDirection, aimHeight, 1.0f * this.myLevelManager.MyManager.GetLevelProgressSpeedFactor());
                         if (this.myLevelManager.MyGame.SfxOn) { this.myLevelManager.MyGame.EnemyFireShotSound.Play(); }
                     }
                     else if (this.Type == GroundEnemyType.Turret3 && enemyMapPos.X <= this.myLevelManager.PlayerOffsetMapPosition.X && enemyMapPos.Y <= this.myLevelManager.PlayerOffsetMapPosition.Y)
                     {
-                        Vector3 tmp = new Vector3(this.myLevelManager.PlayerOffsetMapPosition.X - enemyMapPos.X, this.myLevelManager.PlayerOffsetMapPosition.Y - enemyMapPos.Y, this.myLevelManager.PlayerMapHeight - enemyMapHeight);
-                        tmp.Normalize();
-                        Vector2 tmp2 = new Vector2(tmp.X, tmp.Y);
-                        float tmp3 = tmp.Z;
-                        this.SpawnShot(enemyMapPos, enemyMapHeight, tmp2, tmp3, 1.0f * this.myLevelManager.MyManager.GetLevelProgressSpeedFactor());
+                        Vector3 aim = new Vector3(this.myLevelManager.PlayerOffsetMapPosition.X - enemyMapPos.X, this.myLevelManager.PlayerOffsetMapPosition.Y - enemyMapPos.Y, this.myLevelManager.PlayerMapHeight - enemyMapHeight);
+                        aim.Normalize();
+                        Vector2 aimDirection = new Vector2(aim.X, aim.Y);
+                        float aimHeight = aim.Z;
+                        this.SpawnShot(enemyMapPos, enemyMapHeight, aimDirection, aimHeight, 1.0f * this.myLevelManager.MyManager.GetLevelProgressSpeedFactor());
                         if (this.myLevelManager.MyGame.SfxOn) { this.myLevelManager.MyGame.EnemyFireShotSound.Play(); }
                     }
                     else if (this.Type == GroundEnemyType.Turret4 && enemyMapPos.X <= this.myLevelManager.PlayerOffsetMapPosition.X && enemyMapPos.Y >= this.myLevelManager.PlayerOffsetMapPosition.Y)
                     {
-                        Vector3 tmp = new Vector3(this.myLevelManager.PlayerOffsetMapPosition.X - enemyMapPos.X, this.myLevelManager.PlayerOffsetMapPosition.Y - enemyMapPos.Y, this.myLevelManager.PlayerMapHeight - enemyMapHeight);
-                        tmp.Normalize();
-                        Vector2 tmp2 = new Vector2(tmp.X, tmp.Y);
-                        float tmp3 = tmp.Z;
-                        this.SpawnShot(enemyMapPos, enemyMapHeight, tmp2, tmp3, 1.0f * this.myLevelManager.MyManager.GetLevelProgressSpeedFactor());
+                        Vector3 aim = new Vector3(this.myLevelManager.PlayerOffsetMapPosition.X - enemyMapPos.X, this.myLevelManager.PlayerOffsetMapPosition.Y - enemyMapPos.Y, this.myLevelManager.PlayerMapHeight - enemyMapHeight);
+                        aim.Normalize();
+                        Vector2 aimDirection = new Vector2(aim.X, aim.Y);
+                        float aimHeight = aim.Z;
+                        this.SpawnShot(enemyMapPos, enemyMapHeight, aimDirection, aimHeight, 1.0f * this.myLevelManager.MyManager.GetLevelProgressSpeedFactor());
                         if (this.myLevelManager.MyGame.SfxOn) { this.myLevelManager.MyGame.EnemyFireShotSound.Play(); }
                     }
                     else if (this.Type == GroundEnemyType.Bunker1 && enemyMapPos.X >= this.myLevelManager.PlayerOffsetMapPosition.X)
@@ -106,30 +106,30 @@ namespace MiraTro
                         // Bunkers fire a three-shot spread: the two side shots aim at points 16,8
                         // left-above and right-below the player, while all three share the centre
                         // shot's height component.
-                        Vector3 tmp1 = new Vector3(this.myLevelManager.PlayerOffsetMapPosition.X - enemyMapPos.X - 16.0f, this.myLevelManager.PlayerOffsetMapPosition.Y - enemyMapPos.Y - 8.0f, this.myLevelManager.PlayerMapHeight - enemyMapHeight);
-                        tmp1.Normalize();
-                        Vector3 tmp = new Vector3(this.myLevelManager.PlayerOffsetMapPosition.X - enemyMapPos.X, this.myLevelManager.PlayerOffsetMapPosition.Y - enemyMapPos.Y, this.myLevelManager.PlayerMapHeight - enemyMapHeight);
-                        tmp.Normalize();
-                        Vector3 tmp4 = new Vector3(this.myLevelManager.PlayerOffsetMapPosition.X - enemyMapPos.X + 16.0f, this.myLevelManager.PlayerOffsetMapPosition.Y - enemyMapPos.Y + 8.0f, this.myLevelManager.PlayerMapHeight - enemyMapHeight);
-                        tmp4.Normalize();
-                        Vector2 tmp11 = new Vector2(tmp1.X, tmp1.Y);
-                        Vector2 tmp12 = new Vector2(tmp.X, tmp.Y);
-                        Vector2 tmp13 = new Vector2(tmp4.X, tmp4.Y);
-                        float tmp3 = tmp.Z;
-                        this.SpawnShot(enemyMapPos, enemyMapHeight, tmp11, tmp3, 1.0f * this.myLevelManager.MyManager.GetLevelProgressSpeedFactor());
-                        this.SpawnShot(enemyMapPos, enemyMapHeight, tmp12, tmp3, 1.0f * this.myLevelManager.MyManager.GetLevelProgressSpeedFactor());
-                        this.SpawnShot(enemyMapPos, enemyMapHeight, tmp13, tmp3, 1.0f * this.myLevelManager.MyManager.GetLevelProgressSpeedFactor());
+                        Vector3 leftAim = new Vector3(this.myLevelManager.PlayerOffsetMapPosition.X - enemyMapPos.X - 16.0f, this.myLevelManager.PlayerOffsetMapPosition.Y - enemyMapPos.Y - 8.0f, this.myLevelManager.PlayerMapHeight - enemyMapHeight);
+                        leftAim.Normalize();
+                        Vector3 aim = new Vector3(this.myLevelManager.PlayerOffsetMapPosition.X - enemyMapPos.X, this.myLevelManager.PlayerOffsetMapPosition.Y - enemyMapPos.Y, this.myLevelManager.PlayerMapHeight - enemyMapHeight);
+                        aim.Normalize();
+                        Vector3 rightAim = new Vector3(this.myLevelManager.PlayerOffsetMapPosition.X - enemyMapPos.X + 16.0f, this.myLevelManager.PlayerOffsetMapPosition.Y - enemyMapPos.Y + 8.0f, this.myLevelManager.PlayerMapHeight - enemyMapHeight);
+                        rightAim.Normalize();
+                        Vector2 leftDirection = new Vector2(leftAim.X, leftAim.Y);
+                        Vector2 aimDirection = new Vector2(aim.X, aim.Y);
+                        Vector2 rightDirection = new Vector2(rightAim.X, rightAim.Y);
+                        float aimHeight = aim.Z;
+                        this.SpawnShot(enemyMapPos, enemyMapHeight, leftDirection, aimHeight, 1.0f * this.myLevelManager.MyManager.GetLevelProgressSpeedFactor());
+                        this.SpawnShot(enemyMapPos, enemyMapHeight, aimDirection, aimHeight, 1.0f * this.myLevelManager.MyManager.GetLevelProgressSpeedFactor());
+                        this.SpawnShot(enemyMapPos, enemyMapHeight, rightDirection, aimHeight, 1.0f * this.myLevelManager.MyManager.GetLevelProgressSpeedFactor());
                         if (this.myLevelManager.MyGame.SfxOn) { this.myLevelManager.MyGame.EnemyFireShotSound.Play(); }
                     }
                     else if (this.Type == GroundEnemyType.RocketLauncher1 && enemyMapPos.X >= this.myLevelManager.PlayerOffsetMapPosition.X)
                     {
-                        Vector3 tmp = new Vector3(this.myLevelManager.PlayerOffsetMapPosition.X - enemyMapPos.X, this.myLevelManager.PlayerOffsetMapPosition.Y - enemyMapPos.Y, this.myLevelManager.PlayerMapHeight - enemyMapHeight);
-                        tmp.Normalize();
-                        Vector2 tmp2 = new Vector2(tmp.X, tmp.Y);
-                        float tmp3 = tmp.Z;
+                        Vector3 aim = new Vector3(this.myLevelManager.PlayerOffsetMapPosition.X - enemyMapPos.X, this.myLevelManager.PlayerOffsetMapPosition.Y - enemyMapPos.Y, this.myLevelManager.PlayerMapHeight - enemyMapHeight);
+                        aim.Normalize();
+                        Vector2 aimDirection = new Vector2(aim.X, aim.Y);
+                        float aimHeight = aim.Z;
                         // Missiles start at a quarter of shot speed and steer toward the player
                         // each frame in Move.
-                        this.SpawnMissile(enemyMapPos, enemyMapHeight, tmp2, tmp3, 0.25f * this.myLevelManager.MyManager.GetLevelProgressSpeedFactor());
+                        this.SpawnMissile(enemyMapPos, enemyMapHeight, aimDirection, aimHeight, 0.25f * this.myLevelManager.MyManager.GetLevelProgressSpeedFactor());
                         if (this.myLevelManager.MyGame.SfxOn) { this.myLevelManager.MyGame.EnemyFireMissileSound.Play(); }
                     }
                 }
@@ -182,11 +182,11 @@ namespace MiraTro
                     }
                     else
                     {
-                        float tmp1 = (this.myLevelManager.PlayerOffsetMapPosition - aShot.GetPosition()).Length();
-                        float tmp2 = (float)System.Math.Abs(this.myLevelManager.PlayerMapHeight - aShot.GetHeight());
+                        float distance = (this.myLevelManager.PlayerOffsetMapPosition - aShot.GetPosition()).Length();
+                        float heightDistance = System.Math.Abs(this.myLevelManager.PlayerMapHeight - aShot.GetHeight());
                         // A hit needs the player within 8 units on the map and 4 units in height
                         // at once.
-                        if(tmp1 <= 8.0f && tmp2 <= 4.0f)
+                        if(distance <= 8.0f && heightDistance <= 4.0f)
                         {
                             aShot.Show(false);
                             aShot.IsPlaying = false;
@@ -237,9 +237,9 @@ namespace MiraTro
                     }
                     else
                     {
-                        float tmp1 = (this.myLevelManager.PlayerOffsetMapPosition - aMissile.GetPosition()).Length();
-                        float tmp2 = (float)System.Math.Abs(this.myLevelManager.PlayerMapHeight - aMissile.GetHeight());
-                        if(tmp1 <= 8.0f && tmp2 <= 4.0f)
+                        float distance = (this.myLevelManager.PlayerOffsetMapPosition - aMissile.GetPosition()).Length();
+                        float heightDistance = System.Math.Abs(this.myLevelManager.PlayerMapHeight - aMissile.GetHeight());
+                        if(distance <= 8.0f && heightDistance <= 4.0f)
                         {
                             aMissile.Show(false);
                             aMissile.IsPlaying = false;
