@@ -55,10 +55,10 @@ namespace MiraTro
             {
                 // Plain distance from the player's offset position to the plane; it is compared
                 // with ViewRange just below.
-                Vector2 vec1 = (myLevelManager.PlayerOffsetMapPosition - MapItem.GetPosition());
-                float vec1lsqr = vec1.Length();
+                Vector2 toPlayer = (myLevelManager.PlayerOffsetMapPosition - MapItem.GetPosition());
+                float distance = toPlayer.Length();
 
-                if (vec1lsqr <= ViewRange)
+                if (distance <= ViewRange)
                 {
                     LastShotCounter = MaxShotCounter;
 
@@ -135,10 +135,10 @@ namespace MiraTro
 
                 // Measured again after this tick's move, so a charge that has just crossed
                 // DieRange is reported on the same tick.
-                Vector2 vec1dis = (myLevelManager.PlayerOffsetMapPosition - MapItem.GetPosition());
-                float vec1lsqrdis = vec1dis.Length();
+                Vector2 toPlayerAfterMove = (myLevelManager.PlayerOffsetMapPosition - MapItem.GetPosition());
+                float distanceAfterMove = toPlayerAfterMove.Length();
 
-                if (vec1lsqrdis >= DieRange)
+                if (distanceAfterMove >= DieRange)
                 {
 
                     EnemyAirCollider enemyAirCollider = MapItem as EnemyAirCollider;
@@ -272,13 +272,13 @@ namespace MiraTro
                     }
                     else
                     {
-                        var vec1 = (myLevelManager.PlayerOffsetMapPosition - pShot.GetPosition());
-                        var vec1lsqr = vec1.Length();
-                        float vec1heightsqr = Math.Abs(myLevelManager.PlayerMapHeight - pShot.GetHeight());
+                        var toPlayer = (myLevelManager.PlayerOffsetMapPosition - pShot.GetPosition());
+                        var distance = toPlayer.Length();
+                        float heightDistance = Math.Abs(myLevelManager.PlayerMapHeight - pShot.GetHeight());
 
                         // The hit volume is a distance of 8 map units in the plane and 4 in
                         // height, both inclusive.
-                        if (vec1lsqr <= 8 && vec1heightsqr <= 4)
+                        if (distance <= 8 && heightDistance <= 4)
                         {
                             pShot.Show(false);
                             pShot.IsPlaying = false;
@@ -348,13 +348,13 @@ namespace MiraTro
                     }
                     else
                     {
-                        var vec1 = (myLevelManager.PlayerOffsetMapPosition - pMissile.GetPosition());
-                        var vec1lsqr = vec1.Length();
-                        float vec1heightsqr = Math.Abs(myLevelManager.PlayerMapHeight - pMissile.GetHeight());
+                        var toPlayer = (myLevelManager.PlayerOffsetMapPosition - pMissile.GetPosition());
+                        var distance = toPlayer.Length();
+                        float heightDistance = Math.Abs(myLevelManager.PlayerMapHeight - pMissile.GetHeight());
 
                         // The hit volume matches the shot's: 8 map units in the plane and 4 in
                         // height.
-                        if (vec1lsqr <= 8 && vec1heightsqr <= 4)
+                        if (distance <= 8 && heightDistance <= 4)
                         {
                             pMissile.Show(false);
                             pMissile.IsPlaying = false;
