@@ -586,37 +586,37 @@ namespace MiraTro
 			// reference score
 			int valueScore = CurrentPlayerScore;
 
-			// 10 millions
+			// millions
 			int valueMillions = valueScore / 1000000;
 			// Score 1234567 gives digits 1,2,3,4,5,6,7, and the first sprite uses source x 48 + 1
 			// * 8 = 56.
 			int remValueMillions = valueScore - (valueMillions * 1000000);
 
-			// 1 millions
-			int value100Th = remValueMillions / 100000;
-			int remValue100Th = remValueMillions - (value100Th * 100000);
+			// hundred thousands
+			int valueHundredThousands = remValueMillions / 100000;
+			int remValueHundredThousands = remValueMillions - (valueHundredThousands * 100000);
 
-			// 100 thousands
-			int valueThousands = remValue100Th / 10000;
-			int remValueThousands = remValue100Th - (valueThousands * 10000);
+			// ten thousands
+			int valueTenThousands = remValueHundredThousands / 10000;
+			int remValueTenThousands = remValueHundredThousands - (valueTenThousands * 10000);
 
-			// 10 thousands
-			int value1000th = remValueThousands / 1000;
-			int remValue1000th = remValueThousands - (value1000th * 1000);
+			// thousands
+			int valueThousands = remValueTenThousands / 1000;
+			int remValueThousands = remValueTenThousands - (valueThousands * 1000);
 
-			// 10 hundreds
-			int valueHundreds = remValue1000th / 100;
-			int remValueHundreds = remValue1000th - (valueHundreds * 100);
+			// hundreds
+			int valueHundreds = remValueThousands / 100;
+			int remValueHundreds = remValueThousands - (valueHundreds * 100);
 
-			// 10 tens
+			// tens
 			int valueTens = remValueHundreds / 10;
 			int remValueTens = remValueHundreds - (valueTens * 10);
 
 			// adjust individual visual sprites
 			playerScoreSprites[0].SourceRectangle.X = 48 + (valueMillions * 8);
-			playerScoreSprites[1].SourceRectangle.X = 48 + (value100Th * 8);
-			playerScoreSprites[2].SourceRectangle.X = 48 + (valueThousands * 8);
-			playerScoreSprites[3].SourceRectangle.X = 48 + (value1000th * 8);
+			playerScoreSprites[1].SourceRectangle.X = 48 + (valueHundredThousands * 8);
+			playerScoreSprites[2].SourceRectangle.X = 48 + (valueTenThousands * 8);
+			playerScoreSprites[3].SourceRectangle.X = 48 + (valueThousands * 8);
 			playerScoreSprites[4].SourceRectangle.X = 48 + (valueHundreds * 8);
 			playerScoreSprites[5].SourceRectangle.X = 48 + (valueTens * 8);
 			// The units digit is what is left after removing tens, so values from 0 to 9,999,999
@@ -640,7 +640,7 @@ namespace MiraTro
 			// reference value
 			int valueLevel = CurrentPlayerLevel;
 
-			// 10 tens
+			// tens
 			int valueTens = valueLevel / 10;
 			// Level 7 gives digits 0 and 7, shown as source x 48 and 104.
 			int remValueTens = valueLevel - (valueTens * 10);
