@@ -463,7 +463,7 @@ namespace MiraTro
 
                 return true;
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 // Any parse or file error ends up here. The method clears the flag, so the
                 // per-frame updates skip the level, returns false and leaves whatever was built up
@@ -595,7 +595,7 @@ namespace MiraTro
                             this.MapTileItems[currentIndex].LayerIndex = layer;
 
                             // Position on map canvas
-                            this.MapTileItems[currentIndex].Position = new Vector2((float)(mapX * 16.0f) + (offsetXMultiplier * 8.0f), (float)(mapY * 4.0f));
+                            this.MapTileItems[currentIndex].Position = new Vector2(mapX * 16.0f + (offsetXMultiplier * 8.0f), mapY * 4.0f);
 
                             // Height in virtual 3d map coordinates [0 - 27] (Always ads up to 7/16/7)
                             this.MapTileItems[currentIndex].Height = layer * 7;

@@ -1011,10 +1011,10 @@ namespace MiraTro
 			if (levelManager.IsValidLevelLoaded)
 			{
 				// adjust the goal area of the map
-				levelStartPosition = new Vector2(40f, (float)levelManager.MapHeight * 4f - 10f);
+				levelStartPosition = new Vector2(40f, levelManager.MapHeight * 4f - 10f);
 				// Start and end are only recalculated for a valid level; otherwise the previous
 				// values are kept.
-				levelEndPosition = new Vector2((float)levelManager.MapWidth * 16f - 33f, 27f);
+				levelEndPosition = new Vector2(levelManager.MapWidth * 16f - 33f, 27f);
 
 				// set the player position
 				levelManager.PlayerMapPosition = levelStartPosition;
@@ -1084,7 +1084,7 @@ namespace MiraTro
 		public float GetLevelProgressFactor()
 		{
 			// Float division, so intermediate levels give fractions rather than 0.
-			return ((float)CurrentPlayerLevel / (float)MaxPlayerLevel);
+			return ((float)CurrentPlayerLevel / MaxPlayerLevel);
 		}
 
 		/// <summary>

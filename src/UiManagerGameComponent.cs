@@ -115,7 +115,7 @@ namespace MiraTro
             // Every menu sprite is a 16x13 cell of TilesTexture. Normal looks come from row y=208
             // and hovered looks from row y=224 at the same x. Each normal/hovered pair shares one
             // target position, and only one of the two is made visible at a time.
-            mainMenuStartSpriteNormal = new SpriteGameVisual((Game)game);
+            mainMenuStartSpriteNormal = new SpriteGameVisual(game);
             mainMenuStartSpriteNormal.DrawOrder = 18;
             // Sprites are only drawn, never updated, so Enabled stays false. They start visible,
             // but the first Update hides every sprite that does not belong to the current mode.
@@ -130,7 +130,7 @@ namespace MiraTro
             mainMenuStartSpriteNormal.Visible = true;
             myGame.Components.Add(mainMenuStartSpriteNormal);
 
-            mainMenuStartSpriteHovered = new SpriteGameVisual((Game)game);
+            mainMenuStartSpriteHovered = new SpriteGameVisual(game);
             mainMenuStartSpriteHovered.DrawOrder = 18;
             mainMenuStartSpriteHovered.Enabled = false;
             mainMenuStartSpriteHovered.UpdateOrder = 1;
@@ -141,7 +141,7 @@ namespace MiraTro
             mainMenuStartSpriteHovered.Visible = true;
             myGame.Components.Add(mainMenuStartSpriteHovered);
 
-            mainMenuHelpSpriteNormal = new SpriteGameVisual((Game)game);
+            mainMenuHelpSpriteNormal = new SpriteGameVisual(game);
             mainMenuHelpSpriteNormal.DrawOrder = 18;
             mainMenuHelpSpriteNormal.Enabled = false;
             mainMenuHelpSpriteNormal.UpdateOrder = 1;
@@ -152,7 +152,7 @@ namespace MiraTro
             mainMenuHelpSpriteNormal.Visible = true;
             myGame.Components.Add(mainMenuHelpSpriteNormal);
 
-            mainMenuHelpSpriteHovered = new SpriteGameVisual((Game)game);
+            mainMenuHelpSpriteHovered = new SpriteGameVisual(game);
             mainMenuHelpSpriteHovered.DrawOrder = 18;
             mainMenuHelpSpriteHovered.Enabled = false;
             mainMenuHelpSpriteHovered.UpdateOrder = 1;
@@ -163,7 +163,7 @@ namespace MiraTro
             mainMenuHelpSpriteHovered.Visible = true;
             myGame.Components.Add(mainMenuHelpSpriteHovered);
 
-            mainMenuConfigureSpriteNormal = new SpriteGameVisual((Game)game);
+            mainMenuConfigureSpriteNormal = new SpriteGameVisual(game);
             mainMenuConfigureSpriteNormal.DrawOrder = 18;
             mainMenuConfigureSpriteNormal.Enabled = false;
             mainMenuConfigureSpriteNormal.UpdateOrder = 1;
@@ -174,7 +174,7 @@ namespace MiraTro
             mainMenuConfigureSpriteNormal.Visible = true;
             myGame.Components.Add(mainMenuConfigureSpriteNormal);
 
-            mainMenuConfigureSpriteHovered = new SpriteGameVisual((Game)game);
+            mainMenuConfigureSpriteHovered = new SpriteGameVisual(game);
             mainMenuConfigureSpriteHovered.DrawOrder = 18;
             mainMenuConfigureSpriteHovered.Enabled = false;
             mainMenuConfigureSpriteHovered.UpdateOrder = 1;
@@ -185,7 +185,7 @@ namespace MiraTro
             mainMenuConfigureSpriteHovered.Visible = true;
             myGame.Components.Add(mainMenuConfigureSpriteHovered);
 
-            mainMenuQuitSpriteNormal = new SpriteGameVisual((Game)game);
+            mainMenuQuitSpriteNormal = new SpriteGameVisual(game);
             mainMenuQuitSpriteNormal.DrawOrder = 18;
             mainMenuQuitSpriteNormal.Enabled = false;
             mainMenuQuitSpriteNormal.UpdateOrder = 1;
@@ -196,7 +196,7 @@ namespace MiraTro
             mainMenuQuitSpriteNormal.Visible = true;
             myGame.Components.Add(mainMenuQuitSpriteNormal);
 
-            mainMenuQuitSpriteHovered = new SpriteGameVisual((Game)game);
+            mainMenuQuitSpriteHovered = new SpriteGameVisual(game);
             mainMenuQuitSpriteHovered.DrawOrder = 18;
             mainMenuQuitSpriteHovered.Enabled = false;
             mainMenuQuitSpriteHovered.UpdateOrder = 1;
@@ -211,7 +211,7 @@ namespace MiraTro
             // Help, game over and win each have a single back button that is always selected, so
             // only its hovered look is created. All three share the cell and position of the
             // configure back button.
-            helpMenuBackSpriteHovered = new SpriteGameVisual((Game)game);
+            helpMenuBackSpriteHovered = new SpriteGameVisual(game);
             helpMenuBackSpriteHovered.DrawOrder = 18;
             helpMenuBackSpriteHovered.Enabled = false;
             helpMenuBackSpriteHovered.UpdateOrder = 1;
@@ -223,7 +223,7 @@ namespace MiraTro
             myGame.Components.Add(helpMenuBackSpriteHovered);
 
 
-            gameOverMenuBackSpriteHovered = new SpriteGameVisual((Game)game);
+            gameOverMenuBackSpriteHovered = new SpriteGameVisual(game);
             gameOverMenuBackSpriteHovered.DrawOrder = 18;
             gameOverMenuBackSpriteHovered.Enabled = false;
             gameOverMenuBackSpriteHovered.UpdateOrder = 1;
@@ -235,7 +235,7 @@ namespace MiraTro
             myGame.Components.Add(gameOverMenuBackSpriteHovered);
 
 
-            gameWinMenuBackSpriteHovered = new SpriteGameVisual((Game)game);
+            gameWinMenuBackSpriteHovered = new SpriteGameVisual(game);
             gameWinMenuBackSpriteHovered.DrawOrder = 18;
             gameWinMenuBackSpriteHovered.Enabled = false;
             gameWinMenuBackSpriteHovered.UpdateOrder = 1;
@@ -252,7 +252,7 @@ namespace MiraTro
             // The SFX toggle row is at y=56 and the music row is at y=90, both at x=105. On and
             // off states use different cells, and the music row reuses the same cells as the SFX
             // row.
-            configureMenuSfxToggleOffSpriteNormal = new SpriteGameVisual((Game)game);
+            configureMenuSfxToggleOffSpriteNormal = new SpriteGameVisual(game);
             configureMenuSfxToggleOffSpriteNormal.DrawOrder = 18;
             configureMenuSfxToggleOffSpriteNormal.Enabled = false;
             configureMenuSfxToggleOffSpriteNormal.UpdateOrder = 1;
@@ -263,7 +263,7 @@ namespace MiraTro
             configureMenuSfxToggleOffSpriteNormal.Visible = true;
             myGame.Components.Add(configureMenuSfxToggleOffSpriteNormal);
 
-            configureMenuSfxToggleOffSpriteHovered = new SpriteGameVisual((Game)game);
+            configureMenuSfxToggleOffSpriteHovered = new SpriteGameVisual(game);
             configureMenuSfxToggleOffSpriteHovered.DrawOrder = 18;
             configureMenuSfxToggleOffSpriteHovered.Enabled = false;
             configureMenuSfxToggleOffSpriteHovered.UpdateOrder = 1;
@@ -274,7 +274,7 @@ namespace MiraTro
             configureMenuSfxToggleOffSpriteHovered.Visible = true;
             myGame.Components.Add(configureMenuSfxToggleOffSpriteHovered);
 
-            configureMenuSfxToggleOnSpriteNormal = new SpriteGameVisual((Game)game);
+            configureMenuSfxToggleOnSpriteNormal = new SpriteGameVisual(game);
             configureMenuSfxToggleOnSpriteNormal.DrawOrder = 18;
             configureMenuSfxToggleOnSpriteNormal.Enabled = false;
             configureMenuSfxToggleOnSpriteNormal.UpdateOrder = 1;
@@ -285,7 +285,7 @@ namespace MiraTro
             configureMenuSfxToggleOnSpriteNormal.Visible = true;
             myGame.Components.Add(configureMenuSfxToggleOnSpriteNormal);
 
-            configureMenuSfxToggleOnSpriteHovered = new SpriteGameVisual((Game)game);
+            configureMenuSfxToggleOnSpriteHovered = new SpriteGameVisual(game);
             configureMenuSfxToggleOnSpriteHovered.DrawOrder = 18;
             configureMenuSfxToggleOnSpriteHovered.Enabled = false;
             configureMenuSfxToggleOnSpriteHovered.UpdateOrder = 1;
@@ -297,7 +297,7 @@ namespace MiraTro
             myGame.Components.Add(configureMenuSfxToggleOnSpriteHovered);
 
 
-            configureMenuMusicToggleOffSpriteNormal = new SpriteGameVisual((Game)game);
+            configureMenuMusicToggleOffSpriteNormal = new SpriteGameVisual(game);
             configureMenuMusicToggleOffSpriteNormal.DrawOrder = 18;
             configureMenuMusicToggleOffSpriteNormal.Enabled = false;
             configureMenuMusicToggleOffSpriteNormal.UpdateOrder = 1;
@@ -308,7 +308,7 @@ namespace MiraTro
             configureMenuMusicToggleOffSpriteNormal.Visible = true;
             myGame.Components.Add(configureMenuMusicToggleOffSpriteNormal);
 
-            configureMenuMusicToggleOffSpriteHovered = new SpriteGameVisual((Game)game);
+            configureMenuMusicToggleOffSpriteHovered = new SpriteGameVisual(game);
             configureMenuMusicToggleOffSpriteHovered.DrawOrder = 18;
             configureMenuMusicToggleOffSpriteHovered.Enabled = false;
             configureMenuMusicToggleOffSpriteHovered.UpdateOrder = 1;
@@ -319,7 +319,7 @@ namespace MiraTro
             configureMenuMusicToggleOffSpriteHovered.Visible = true;
             myGame.Components.Add(configureMenuMusicToggleOffSpriteHovered);
 
-            configureMenuMusicToggleOnSpriteNormal = new SpriteGameVisual((Game)game);
+            configureMenuMusicToggleOnSpriteNormal = new SpriteGameVisual(game);
             configureMenuMusicToggleOnSpriteNormal.DrawOrder = 18;
             configureMenuMusicToggleOnSpriteNormal.Enabled = false;
             configureMenuMusicToggleOnSpriteNormal.UpdateOrder = 1;
@@ -330,7 +330,7 @@ namespace MiraTro
             configureMenuMusicToggleOnSpriteNormal.Visible = true;
             myGame.Components.Add(configureMenuMusicToggleOnSpriteNormal);
 
-            configureMenuMusicToggleOnSpriteHovered = new SpriteGameVisual((Game)game);
+            configureMenuMusicToggleOnSpriteHovered = new SpriteGameVisual(game);
             configureMenuMusicToggleOnSpriteHovered.DrawOrder = 18;
             configureMenuMusicToggleOnSpriteHovered.Enabled = false;
             configureMenuMusicToggleOnSpriteHovered.UpdateOrder = 1;
@@ -343,7 +343,7 @@ namespace MiraTro
 
 
 
-            configureMenuBackSpriteNormal = new SpriteGameVisual((Game)game);
+            configureMenuBackSpriteNormal = new SpriteGameVisual(game);
             configureMenuBackSpriteNormal.DrawOrder = 18;
             configureMenuBackSpriteNormal.Enabled = false;
             configureMenuBackSpriteNormal.UpdateOrder = 1;
@@ -354,7 +354,7 @@ namespace MiraTro
             configureMenuBackSpriteNormal.Visible = true;
             myGame.Components.Add(configureMenuBackSpriteNormal);
 
-            configureMenuBackSpriteHovered = new SpriteGameVisual((Game)game);
+            configureMenuBackSpriteHovered = new SpriteGameVisual(game);
             configureMenuBackSpriteHovered.DrawOrder = 18;
             configureMenuBackSpriteHovered.Enabled = false;
             configureMenuBackSpriteHovered.UpdateOrder = 1;
