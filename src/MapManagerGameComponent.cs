@@ -627,9 +627,9 @@ namespace MiraTro
 		private void UpdatePlayerLivesDisplay()
 		{
 			// adjust individual visual sprites
-			playerLifeSprites[2].Visible = CurrentPlayerLives >= 3 ? true : false;
-			playerLifeSprites[1].Visible = CurrentPlayerLives >= 2 ? true : false;
-			playerLifeSprites[0].Visible = CurrentPlayerLives >= 1 ? true : false;
+			playerLifeSprites[2].Visible = CurrentPlayerLives >= 3;
+			playerLifeSprites[1].Visible = CurrentPlayerLives >= 2;
+			playerLifeSprites[0].Visible = CurrentPlayerLives >= 1;
 		}
 
 		/// <summary>

@@ -847,14 +847,14 @@ namespace MiraTro
         /// </summary>
         private void UpdateMainMenuDisplay()
         {
-            mainMenuStartSpriteNormal.Visible = (mainMenuHoveredIndex == 0 ? false : true);
-            mainMenuStartSpriteHovered.Visible = (mainMenuHoveredIndex == 0 ? true : false);
-            mainMenuHelpSpriteNormal.Visible = (mainMenuHoveredIndex == 1 ? false : true);
-            mainMenuHelpSpriteHovered.Visible = (mainMenuHoveredIndex == 1 ? true : false);
-            mainMenuConfigureSpriteNormal.Visible = (mainMenuHoveredIndex == 2 ? false : true);
-            mainMenuConfigureSpriteHovered.Visible = (mainMenuHoveredIndex == 2 ? true : false);
-            mainMenuQuitSpriteNormal.Visible = (mainMenuHoveredIndex == 3 ? false : true);
-            mainMenuQuitSpriteHovered.Visible = (mainMenuHoveredIndex == 3 ? true : false);
+            mainMenuStartSpriteNormal.Visible = mainMenuHoveredIndex != 0;
+            mainMenuStartSpriteHovered.Visible = mainMenuHoveredIndex == 0;
+            mainMenuHelpSpriteNormal.Visible = mainMenuHoveredIndex != 1;
+            mainMenuHelpSpriteHovered.Visible = mainMenuHoveredIndex == 1;
+            mainMenuConfigureSpriteNormal.Visible = mainMenuHoveredIndex != 2;
+            mainMenuConfigureSpriteHovered.Visible = mainMenuHoveredIndex == 2;
+            mainMenuQuitSpriteNormal.Visible = mainMenuHoveredIndex != 3;
+            mainMenuQuitSpriteHovered.Visible = mainMenuHoveredIndex == 3;
         }
 
         /// <summary>
@@ -867,36 +867,36 @@ namespace MiraTro
 
             if (myGame.SfxOn)
             {
-                configureMenuSfxToggleOnSpriteNormal.Visible = (configureMenuHoveredIndex == 0 ? false : true);
-                configureMenuSfxToggleOnSpriteHovered.Visible = (configureMenuHoveredIndex == 0 ? true : false);
+                configureMenuSfxToggleOnSpriteNormal.Visible = configureMenuHoveredIndex != 0;
+                configureMenuSfxToggleOnSpriteHovered.Visible = configureMenuHoveredIndex == 0;
                 configureMenuSfxToggleOffSpriteNormal.Visible = false;
                 configureMenuSfxToggleOffSpriteHovered.Visible = false;
             } else
             {
-                configureMenuSfxToggleOffSpriteNormal.Visible = (configureMenuHoveredIndex == 0 ? false : true);
-                configureMenuSfxToggleOffSpriteHovered.Visible = (configureMenuHoveredIndex == 0 ? true : false);
+                configureMenuSfxToggleOffSpriteNormal.Visible = configureMenuHoveredIndex != 0;
+                configureMenuSfxToggleOffSpriteHovered.Visible = configureMenuHoveredIndex == 0;
                 configureMenuSfxToggleOnSpriteNormal.Visible = false;
                 configureMenuSfxToggleOnSpriteHovered.Visible = false;
             }
 
             if (myGame.MusicOn)
             {
-                configureMenuMusicToggleOnSpriteNormal.Visible = (configureMenuHoveredIndex == 1 ? false : true);
-                configureMenuMusicToggleOnSpriteHovered.Visible = (configureMenuHoveredIndex == 1 ? true : false);
+                configureMenuMusicToggleOnSpriteNormal.Visible = configureMenuHoveredIndex != 1;
+                configureMenuMusicToggleOnSpriteHovered.Visible = configureMenuHoveredIndex == 1;
                 configureMenuMusicToggleOffSpriteNormal.Visible = false;
                 configureMenuMusicToggleOffSpriteHovered.Visible = false;
             }
             else
             {
-                configureMenuMusicToggleOffSpriteNormal.Visible = (configureMenuHoveredIndex == 1 ? false : true);
-                configureMenuMusicToggleOffSpriteHovered.Visible = (configureMenuHoveredIndex == 1 ? true : false);
+                configureMenuMusicToggleOffSpriteNormal.Visible = configureMenuHoveredIndex != 1;
+                configureMenuMusicToggleOffSpriteHovered.Visible = configureMenuHoveredIndex == 1;
                 configureMenuMusicToggleOnSpriteNormal.Visible = false;
                 configureMenuMusicToggleOnSpriteHovered.Visible = false;
             }
 
             // The back button follows the same rule with index 2 and has no on/off state.
-            configureMenuBackSpriteNormal.Visible = (configureMenuHoveredIndex == 2 ? false : true);
-            configureMenuBackSpriteHovered.Visible = (configureMenuHoveredIndex == 2 ? true : false);
+            configureMenuBackSpriteNormal.Visible = configureMenuHoveredIndex != 2;
+            configureMenuBackSpriteHovered.Visible = configureMenuHoveredIndex == 2;
         }
 
         #endregion
