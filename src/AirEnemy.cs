@@ -547,7 +547,7 @@ namespace MiraTro
                 MapItems[i].HitPoints = 1;
 
                 MapItems[i].Sprite = new SpriteGameVisual(myGame);
-                MapItems[i].Sprite.DrawOrder = 3;
+                MapItems[i].Sprite.DrawOrder = (int)DisplayLayer.MapLayer0Shadow;
                 MapItems[i].Sprite.Enabled = false;
                 MapItems[i].Sprite.UpdateOrder = 1;
                 MapItems[i].Sprite.SourceImage = myGame.TilesTexture;

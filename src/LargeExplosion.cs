@@ -37,7 +37,7 @@ namespace MiraTro
                 this.MapItems[i].HitPoints = 1;
                 this.MapItems[i].Sprite = new SpriteGameVisual(this.myGame);
                 // DrawOrder 16 puts explosion frames above components with lower draw orders.
-                this.MapItems[i].Sprite.DrawOrder = 16;
+                this.MapItems[i].Sprite.DrawOrder = (int)DisplayLayer.MapLayer4Sprites;
                 this.MapItems[i].Sprite.Enabled = false;
                 this.MapItems[i].Sprite.UpdateOrder = 1;
                 this.MapItems[i].Sprite.SourceImage = this.myGame.TilesTexture;

@@ -553,14 +553,14 @@ namespace MiraTro
 
             for (int layer = 0; layer <= 4; layer++)
             {
-                int drawOrder = 2;
+                int drawOrder = (int)DisplayLayer.MapLayer0Tiles;
                 // Draw orders rise by 3 per layer, so higher layers draw over lower ones and each
                 // layer keeps free slots in between.
-                if (layer == 0) { drawOrder = 2; }
-                else if (layer == 1) { drawOrder = 5; }
-                else if (layer == 2) { drawOrder = 8; }
-                else if (layer == 3) { drawOrder = 11; }
-                else if (layer == 4) { drawOrder = 14; }
+                if (layer == 0) { drawOrder = (int)DisplayLayer.MapLayer0Tiles; }
+                else if (layer == 1) { drawOrder = (int)DisplayLayer.MapLayer1Tiles; }
+                else if (layer == 2) { drawOrder = (int)DisplayLayer.MapLayer2Tiles; }
+                else if (layer == 3) { drawOrder = (int)DisplayLayer.MapLayer3Tiles; }
+                else if (layer == 4) { drawOrder = (int)DisplayLayer.MapLayer4Tiles; }
 
                 for (int mapY = 0; mapY < this.MapHeight; mapY++)
                 {
@@ -849,7 +849,7 @@ namespace MiraTro
             // The tile becomes Floor, so later shots and the player pass over it. It also moves to
             // the layer 0 draw order and shows the crater tile.
             this.MapTileItems[index].Type = MapItemType.Floor;
-            this.MapTileItems[index].Sprite.DrawOrder = 2;
+            this.MapTileItems[index].Sprite.DrawOrder = (int)DisplayLayer.MapLayer0Tiles;
             this.MapTileItems[index].Sprite.Enabled = false;
             this.MapTileItems[index].Sprite.UpdateOrder = 1;
             this.MapTileItems[index].Sprite.SourceImage = this.MyGame.TilesTexture;

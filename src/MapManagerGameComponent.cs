@@ -526,11 +526,11 @@ namespace MiraTro
 			int currentHeightIndex = (int)levelManager.PlayerMapHeight / 7;
 			// Heights 0 to 6 use draw order 4, each further band of 7 adds 3, up to 16 for heights
 			// 28 to 34, all below the bars at 17.
-			if (currentHeightIndex == 0) playerSprite.DrawOrder = 4;
-			if (currentHeightIndex == 1) playerSprite.DrawOrder = 7;
-			if (currentHeightIndex == 2) playerSprite.DrawOrder = 10;
-			if (currentHeightIndex == 3) playerSprite.DrawOrder = 13;
-			if (currentHeightIndex == 4) playerSprite.DrawOrder = 16;
+			if (currentHeightIndex == 0) playerSprite.DrawOrder = (int)DisplayLayer.MapLayer0Sprites;
+			if (currentHeightIndex == 1) playerSprite.DrawOrder = (int)DisplayLayer.MapLayer1Sprites;
+			if (currentHeightIndex == 2) playerSprite.DrawOrder = (int)DisplayLayer.MapLayer2Sprites;
+			if (currentHeightIndex == 3) playerSprite.DrawOrder = (int)DisplayLayer.MapLayer3Sprites;
+			if (currentHeightIndex == 4) playerSprite.DrawOrder = (int)DisplayLayer.MapLayer4Sprites;
 
 			// update player shadow position
 			playerShadowSprites[0].TargetPosition = new Vector2(PlayerScreenAnchorPosition.X - 8f, PlayerScreenAnchorPosition.Y - 8f);
@@ -659,7 +659,7 @@ namespace MiraTro
 			// initialize player sprite
 			playerSprite = new SpriteGameVisual(myGame);
 			// Player draw order is changed each frame by height; 4 is only the starting value.
-			playerSprite.DrawOrder = 4;
+			playerSprite.DrawOrder = (int)DisplayLayer.MapLayer0Sprites;
 			playerSprite.Enabled = false;
 			playerSprite.UpdateOrder = 1;
 			playerSprite.SourceImage = myGame.TilesTexture;
@@ -680,7 +680,7 @@ namespace MiraTro
 			// initialize player shadow sprite level 0
 			playerShadowSprites[0] = new SpriteGameVisual(myGame);
 			// Shadows use draw order 3 so they are drawn beneath the player at any height.
-			playerShadowSprites[0].DrawOrder = 3;
+			playerShadowSprites[0].DrawOrder = (int)DisplayLayer.MapLayer0Shadow;
 			playerShadowSprites[0].Enabled = false;
 			playerShadowSprites[0].UpdateOrder = 1;
 			playerShadowSprites[0].SourceImage = myGame.TilesTexture;
@@ -697,7 +697,7 @@ namespace MiraTro
 
 			// initialize player shadow sprite level 1
 			playerShadowSprites[1] = new SpriteGameVisual(myGame);
-			playerShadowSprites[1].DrawOrder = 3;
+			playerShadowSprites[1].DrawOrder = (int)DisplayLayer.MapLayer0Shadow;
 			playerShadowSprites[1].Enabled = false;
 			playerShadowSprites[1].UpdateOrder = 1;
 			playerShadowSprites[1].SourceImage = myGame.TilesTexture;
@@ -715,7 +715,7 @@ namespace MiraTro
 
 			// initialize player shadow sprite level 2
 			playerShadowSprites[2] = new SpriteGameVisual(myGame);
-			playerShadowSprites[2].DrawOrder = 3;
+			playerShadowSprites[2].DrawOrder = (int)DisplayLayer.MapLayer0Shadow;
 			playerShadowSprites[2].Enabled = false;
 			playerShadowSprites[2].UpdateOrder = 1;
 			playerShadowSprites[2].SourceImage = myGame.TilesTexture;
@@ -732,7 +732,7 @@ namespace MiraTro
 
 			// initialize player shadow sprite level 3
 			playerShadowSprites[3] = new SpriteGameVisual(myGame);
-			playerShadowSprites[3].DrawOrder = 3;
+			playerShadowSprites[3].DrawOrder = (int)DisplayLayer.MapLayer0Shadow;
 			playerShadowSprites[3].Enabled = false;
 			playerShadowSprites[3].UpdateOrder = 1;
 			playerShadowSprites[3].SourceImage = myGame.TilesTexture;
@@ -749,7 +749,7 @@ namespace MiraTro
 
 			// initialize player shadow sprite level 4
 			playerShadowSprites[4] = new SpriteGameVisual(myGame);
-			playerShadowSprites[4].DrawOrder = 3;
+			playerShadowSprites[4].DrawOrder = (int)DisplayLayer.MapLayer0Shadow;
 			playerShadowSprites[4].Enabled = false;
 			playerShadowSprites[4].UpdateOrder = 1;
 			playerShadowSprites[4].SourceImage = myGame.TilesTexture;
@@ -767,7 +767,7 @@ namespace MiraTro
 			// initialize left side bar
 			leftBarSprite = new SpriteGameVisual(myGame);
 			// Draw order 17 keeps the side bars above the player and shadows at any height.
-			leftBarSprite.DrawOrder = 17;
+			leftBarSprite.DrawOrder = (int)DisplayLayer.MapForeground;
 			leftBarSprite.Enabled = false;
 			leftBarSprite.UpdateOrder = 1;
 			leftBarSprite.SourceImage = myGame.IngameScreenTexture;
@@ -784,7 +784,7 @@ namespace MiraTro
 
 			// initialize right side bar
 			rightBarSprite = new SpriteGameVisual(myGame);
-			rightBarSprite.DrawOrder = 17;
+			rightBarSprite.DrawOrder = (int)DisplayLayer.MapForeground;
 			rightBarSprite.Enabled = false;
 			rightBarSprite.UpdateOrder = 1;
 			rightBarSprite.SourceImage = myGame.IngameScreenTexture;
@@ -801,7 +801,7 @@ namespace MiraTro
 
 			// initialize player height level bar
 			heightBarSprite = new SpriteGameVisual(myGame);
-			heightBarSprite.DrawOrder = 17;
+			heightBarSprite.DrawOrder = (int)DisplayLayer.MapForeground;
 			heightBarSprite.Enabled = false;
 			heightBarSprite.UpdateOrder = 1;
 			heightBarSprite.SourceImage = myGame.TilesTexture;
@@ -819,7 +819,7 @@ namespace MiraTro
 
 			// initialize goal leveler bar
 			goalBarSprite = new SpriteGameVisual(myGame);
-			goalBarSprite.DrawOrder = 17;
+			goalBarSprite.DrawOrder = (int)DisplayLayer.MapForeground;
 			goalBarSprite.Enabled = false;
 			goalBarSprite.UpdateOrder = 1;
 			goalBarSprite.SourceImage = myGame.TilesTexture;
@@ -844,7 +844,7 @@ namespace MiraTro
 				playerLifeSprites[i] = new SpriteGameVisual(myGame);
 				// Draw order 18 puts lives, score and level digits above the side bars they sit
 				// on.
-				playerLifeSprites[i].DrawOrder = 18;
+				playerLifeSprites[i].DrawOrder = (int)DisplayLayer.UI;
 				playerLifeSprites[i].Enabled = false;
 				playerLifeSprites[i].UpdateOrder = 1;
 				playerLifeSprites[i].SourceImage = myGame.TilesTexture;
@@ -869,7 +869,7 @@ namespace MiraTro
 			{
 				// initialize a player score digit sprite
 				playerScoreSprites[i] = new SpriteGameVisual(myGame);
-				playerScoreSprites[i].DrawOrder = 18;
+				playerScoreSprites[i].DrawOrder = (int)DisplayLayer.UI;
 				playerScoreSprites[i].Enabled = false;
 				playerScoreSprites[i].UpdateOrder = 1;
 				playerScoreSprites[i].SourceImage = myGame.TilesTexture;
@@ -894,7 +894,7 @@ namespace MiraTro
 			{
 				// initialize a player level digit sprite
 				playerLevelSprites[i] = new SpriteGameVisual(myGame);
-				playerLevelSprites[i].DrawOrder = 18;
+				playerLevelSprites[i].DrawOrder = (int)DisplayLayer.UI;
 				playerLevelSprites[i].Enabled = false;
 				playerLevelSprites[i].UpdateOrder = 1;
 				playerLevelSprites[i].SourceImage = myGame.TilesTexture;
@@ -913,7 +913,7 @@ namespace MiraTro
 
 			// initialize get ready sprite
 			getReadySprite = new SpriteGameVisual(myGame);
-			getReadySprite.DrawOrder = 17;
+			getReadySprite.DrawOrder = (int)DisplayLayer.MapForeground;
 			getReadySprite.Enabled = false;
 			getReadySprite.UpdateOrder = 1;
 			getReadySprite.SourceImage = myGame.TilesTexture;
@@ -932,7 +932,7 @@ namespace MiraTro
 
 			// initialize paused sprite
 			pausedSprite = new SpriteGameVisual(myGame);
-			pausedSprite.DrawOrder = 17;
+			pausedSprite.DrawOrder = (int)DisplayLayer.MapForeground;
 			pausedSprite.Enabled = false;
 			pausedSprite.UpdateOrder = 1;
 			pausedSprite.SourceImage = myGame.TilesTexture;
@@ -950,7 +950,7 @@ namespace MiraTro
 
 			// initialize stage clear sprite
 			stageClearSprite = new SpriteGameVisual(myGame);
-			stageClearSprite.DrawOrder = 17;
+			stageClearSprite.DrawOrder = (int)DisplayLayer.MapForeground;
 			stageClearSprite.Enabled = false;
 			stageClearSprite.UpdateOrder = 1;
 			stageClearSprite.SourceImage = myGame.TilesTexture;

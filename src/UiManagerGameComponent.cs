@@ -116,7 +116,7 @@ namespace MiraTro
             // and hovered looks from row y=224 at the same x. Each normal/hovered pair shares one
             // target position, and only one of the two is made visible at a time.
             mainMenuStartSpriteNormal = new SpriteGameVisual(game);
-            mainMenuStartSpriteNormal.DrawOrder = 18;
+            mainMenuStartSpriteNormal.DrawOrder = (int)DisplayLayer.UI;
             // Sprites are only drawn, never updated, so Enabled stays false. They start visible,
             // but the first Update hides every sprite that does not belong to the current mode.
             mainMenuStartSpriteNormal.Enabled = false;
@@ -131,7 +131,7 @@ namespace MiraTro
             myGame.Components.Add(mainMenuStartSpriteNormal);
 
             mainMenuStartSpriteHovered = new SpriteGameVisual(game);
-            mainMenuStartSpriteHovered.DrawOrder = 18;
+            mainMenuStartSpriteHovered.DrawOrder = (int)DisplayLayer.UI;
             mainMenuStartSpriteHovered.Enabled = false;
             mainMenuStartSpriteHovered.UpdateOrder = 1;
             mainMenuStartSpriteHovered.SourceImage = myGame.TilesTexture;
@@ -142,7 +142,7 @@ namespace MiraTro
             myGame.Components.Add(mainMenuStartSpriteHovered);
 
             mainMenuHelpSpriteNormal = new SpriteGameVisual(game);
-            mainMenuHelpSpriteNormal.DrawOrder = 18;
+            mainMenuHelpSpriteNormal.DrawOrder = (int)DisplayLayer.UI;
             mainMenuHelpSpriteNormal.Enabled = false;
             mainMenuHelpSpriteNormal.UpdateOrder = 1;
             mainMenuHelpSpriteNormal.SourceImage = myGame.TilesTexture;
@@ -153,7 +153,7 @@ namespace MiraTro
             myGame.Components.Add(mainMenuHelpSpriteNormal);
 
             mainMenuHelpSpriteHovered = new SpriteGameVisual(game);
-            mainMenuHelpSpriteHovered.DrawOrder = 18;
+            mainMenuHelpSpriteHovered.DrawOrder = (int)DisplayLayer.UI;
             mainMenuHelpSpriteHovered.Enabled = false;
             mainMenuHelpSpriteHovered.UpdateOrder = 1;
             mainMenuHelpSpriteHovered.SourceImage = myGame.TilesTexture;
@@ -164,7 +164,7 @@ namespace MiraTro
             myGame.Components.Add(mainMenuHelpSpriteHovered);
 
             mainMenuConfigureSpriteNormal = new SpriteGameVisual(game);
-            mainMenuConfigureSpriteNormal.DrawOrder = 18;
+            mainMenuConfigureSpriteNormal.DrawOrder = (int)DisplayLayer.UI;
             mainMenuConfigureSpriteNormal.Enabled = false;
             mainMenuConfigureSpriteNormal.UpdateOrder = 1;
             mainMenuConfigureSpriteNormal.SourceImage = myGame.TilesTexture;
@@ -175,7 +175,7 @@ namespace MiraTro
             myGame.Components.Add(mainMenuConfigureSpriteNormal);
 
             mainMenuConfigureSpriteHovered = new SpriteGameVisual(game);
-            mainMenuConfigureSpriteHovered.DrawOrder = 18;
+            mainMenuConfigureSpriteHovered.DrawOrder = (int)DisplayLayer.UI;
             mainMenuConfigureSpriteHovered.Enabled = false;
             mainMenuConfigureSpriteHovered.UpdateOrder = 1;
             mainMenuConfigureSpriteHovered.SourceImage = myGame.TilesTexture;
@@ -186,7 +186,7 @@ namespace MiraTro
             myGame.Components.Add(mainMenuConfigureSpriteHovered);
 
             mainMenuQuitSpriteNormal = new SpriteGameVisual(game);
-            mainMenuQuitSpriteNormal.DrawOrder = 18;
+            mainMenuQuitSpriteNormal.DrawOrder = (int)DisplayLayer.UI;
             mainMenuQuitSpriteNormal.Enabled = false;
             mainMenuQuitSpriteNormal.UpdateOrder = 1;
             mainMenuQuitSpriteNormal.SourceImage = myGame.TilesTexture;
@@ -197,7 +197,7 @@ namespace MiraTro
             myGame.Components.Add(mainMenuQuitSpriteNormal);
 
             mainMenuQuitSpriteHovered = new SpriteGameVisual(game);
-            mainMenuQuitSpriteHovered.DrawOrder = 18;
+            mainMenuQuitSpriteHovered.DrawOrder = (int)DisplayLayer.UI;
             mainMenuQuitSpriteHovered.Enabled = false;
             mainMenuQuitSpriteHovered.UpdateOrder = 1;
             mainMenuQuitSpriteHovered.SourceImage = myGame.TilesTexture;
@@ -212,7 +212,7 @@ namespace MiraTro
             // only its hovered look is created. All three share the cell and position of the
             // configure back button.
             helpMenuBackSpriteHovered = new SpriteGameVisual(game);
-            helpMenuBackSpriteHovered.DrawOrder = 18;
+            helpMenuBackSpriteHovered.DrawOrder = (int)DisplayLayer.UI;
             helpMenuBackSpriteHovered.Enabled = false;
             helpMenuBackSpriteHovered.UpdateOrder = 1;
             helpMenuBackSpriteHovered.SourceImage = myGame.TilesTexture;
@@ -224,7 +224,7 @@ namespace MiraTro
 
 
             gameOverMenuBackSpriteHovered = new SpriteGameVisual(game);
-            gameOverMenuBackSpriteHovered.DrawOrder = 18;
+            gameOverMenuBackSpriteHovered.DrawOrder = (int)DisplayLayer.UI;
             gameOverMenuBackSpriteHovered.Enabled = false;
             gameOverMenuBackSpriteHovered.UpdateOrder = 1;
             gameOverMenuBackSpriteHovered.SourceImage = myGame.TilesTexture;
@@ -236,7 +236,7 @@ namespace MiraTro
 
 
             gameWinMenuBackSpriteHovered = new SpriteGameVisual(game);
-            gameWinMenuBackSpriteHovered.DrawOrder = 18;
+            gameWinMenuBackSpriteHovered.DrawOrder = (int)DisplayLayer.UI;
             gameWinMenuBackSpriteHovered.Enabled = false;
             gameWinMenuBackSpriteHovered.UpdateOrder = 1;
             gameWinMenuBackSpriteHovered.SourceImage = myGame.TilesTexture;
@@ -253,7 +253,7 @@ namespace MiraTro
             // off states use different cells, and the music row reuses the same cells as the SFX
             // row.
             configureMenuSfxToggleOffSpriteNormal = new SpriteGameVisual(game);
-            configureMenuSfxToggleOffSpriteNormal.DrawOrder = 18;
+            configureMenuSfxToggleOffSpriteNormal.DrawOrder = (int)DisplayLayer.UI;
             configureMenuSfxToggleOffSpriteNormal.Enabled = false;
             configureMenuSfxToggleOffSpriteNormal.UpdateOrder = 1;
             configureMenuSfxToggleOffSpriteNormal.SourceImage = myGame.TilesTexture;
@@ -264,7 +264,7 @@ namespace MiraTro
             myGame.Components.Add(configureMenuSfxToggleOffSpriteNormal);
 
             configureMenuSfxToggleOffSpriteHovered = new SpriteGameVisual(game);
-            configureMenuSfxToggleOffSpriteHovered.DrawOrder = 18;
+            configureMenuSfxToggleOffSpriteHovered.DrawOrder = (int)DisplayLayer.UI;
             configureMenuSfxToggleOffSpriteHovered.Enabled = false;
             configureMenuSfxToggleOffSpriteHovered.UpdateOrder = 1;
             configureMenuSfxToggleOffSpriteHovered.SourceImage = myGame.TilesTexture;
@@ -275,7 +275,7 @@ namespace MiraTro
             myGame.Components.Add(configureMenuSfxToggleOffSpriteHovered);
 
             configureMenuSfxToggleOnSpriteNormal = new SpriteGameVisual(game);
-            configureMenuSfxToggleOnSpriteNormal.DrawOrder = 18;
+            configureMenuSfxToggleOnSpriteNormal.DrawOrder = (int)DisplayLayer.UI;
             configureMenuSfxToggleOnSpriteNormal.Enabled = false;
             configureMenuSfxToggleOnSpriteNormal.UpdateOrder = 1;
             configureMenuSfxToggleOnSpriteNormal.SourceImage = myGame.TilesTexture;
@@ -286,7 +286,7 @@ namespace MiraTro
             myGame.Components.Add(configureMenuSfxToggleOnSpriteNormal);
 
             configureMenuSfxToggleOnSpriteHovered = new SpriteGameVisual(game);
-            configureMenuSfxToggleOnSpriteHovered.DrawOrder = 18;
+            configureMenuSfxToggleOnSpriteHovered.DrawOrder = (int)DisplayLayer.UI;
             configureMenuSfxToggleOnSpriteHovered.Enabled = false;
             configureMenuSfxToggleOnSpriteHovered.UpdateOrder = 1;
             configureMenuSfxToggleOnSpriteHovered.SourceImage = myGame.TilesTexture;
@@ -298,7 +298,7 @@ namespace MiraTro
 
 
             configureMenuMusicToggleOffSpriteNormal = new SpriteGameVisual(game);
-            configureMenuMusicToggleOffSpriteNormal.DrawOrder = 18;
+            configureMenuMusicToggleOffSpriteNormal.DrawOrder = (int)DisplayLayer.UI;
             configureMenuMusicToggleOffSpriteNormal.Enabled = false;
             configureMenuMusicToggleOffSpriteNormal.UpdateOrder = 1;
             configureMenuMusicToggleOffSpriteNormal.SourceImage = myGame.TilesTexture;
@@ -309,7 +309,7 @@ namespace MiraTro
             myGame.Components.Add(configureMenuMusicToggleOffSpriteNormal);
 
             configureMenuMusicToggleOffSpriteHovered = new SpriteGameVisual(game);
-            configureMenuMusicToggleOffSpriteHovered.DrawOrder = 18;
+            configureMenuMusicToggleOffSpriteHovered.DrawOrder = (int)DisplayLayer.UI;
             configureMenuMusicToggleOffSpriteHovered.Enabled = false;
             configureMenuMusicToggleOffSpriteHovered.UpdateOrder = 1;
             configureMenuMusicToggleOffSpriteHovered.SourceImage = myGame.TilesTexture;
@@ -320,7 +320,7 @@ namespace MiraTro
             myGame.Components.Add(configureMenuMusicToggleOffSpriteHovered);
 
             configureMenuMusicToggleOnSpriteNormal = new SpriteGameVisual(game);
-            configureMenuMusicToggleOnSpriteNormal.DrawOrder = 18;
+            configureMenuMusicToggleOnSpriteNormal.DrawOrder = (int)DisplayLayer.UI;
             configureMenuMusicToggleOnSpriteNormal.Enabled = false;
             configureMenuMusicToggleOnSpriteNormal.UpdateOrder = 1;
             configureMenuMusicToggleOnSpriteNormal.SourceImage = myGame.TilesTexture;
@@ -331,7 +331,7 @@ namespace MiraTro
             myGame.Components.Add(configureMenuMusicToggleOnSpriteNormal);
 
             configureMenuMusicToggleOnSpriteHovered = new SpriteGameVisual(game);
-            configureMenuMusicToggleOnSpriteHovered.DrawOrder = 18;
+            configureMenuMusicToggleOnSpriteHovered.DrawOrder = (int)DisplayLayer.UI;
             configureMenuMusicToggleOnSpriteHovered.Enabled = false;
             configureMenuMusicToggleOnSpriteHovered.UpdateOrder = 1;
             configureMenuMusicToggleOnSpriteHovered.SourceImage = myGame.TilesTexture;
@@ -344,7 +344,7 @@ namespace MiraTro
 
 
             configureMenuBackSpriteNormal = new SpriteGameVisual(game);
-            configureMenuBackSpriteNormal.DrawOrder = 18;
+            configureMenuBackSpriteNormal.DrawOrder = (int)DisplayLayer.UI;
             configureMenuBackSpriteNormal.Enabled = false;
             configureMenuBackSpriteNormal.UpdateOrder = 1;
             configureMenuBackSpriteNormal.SourceImage = myGame.TilesTexture;
@@ -355,7 +355,7 @@ namespace MiraTro
             myGame.Components.Add(configureMenuBackSpriteNormal);
 
             configureMenuBackSpriteHovered = new SpriteGameVisual(game);
-            configureMenuBackSpriteHovered.DrawOrder = 18;
+            configureMenuBackSpriteHovered.DrawOrder = (int)DisplayLayer.UI;
             configureMenuBackSpriteHovered.Enabled = false;
             configureMenuBackSpriteHovered.UpdateOrder = 1;
             configureMenuBackSpriteHovered.SourceImage = myGame.TilesTexture;
