@@ -494,7 +494,7 @@ namespace MiraTro
                 // Height is cut into bands of 7 and clamped to 0..NosFrames-1. For example, a
                 // height of 20 gives band 2, and a height of 50 is clamped to band 4. Negative
                 // heights truncate towards zero and clamp to 0.
-                int mapHeight = (int)((value) / 7f);
+                int mapHeight = (int)(value / DisplayPixelLayerDepth.BASEHEIGHT);
                 if (mapHeight < 0)
                     mapHeight = 0;
                 if (mapHeight > NosFrames - 1)
@@ -967,7 +967,7 @@ namespace MiraTro
         private DisplayLayer FindTileLayerForHeight(float height)
         {
             var newDisplayLayer = DisplayLayer.MapLayer0Tiles;
-            int heightLayer = (int)(height / 7f);
+            int heightLayer = (int)(height / DisplayPixelLayerDepth.BASEHEIGHT);
             if (heightLayer >= 0 && heightLayer <= 4)
             {
                 switch (heightLayer)

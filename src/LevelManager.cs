@@ -340,7 +340,7 @@ namespace MiraTro
             // The height is truncated to a whole layer step of 7. Example: height 13 gives 1, so
             // MapLayer1Tiles. A height of 35 or more, or any negative height, hits the default and
             // stays on layer 0.
-            switch ((int)(height / 7.0f))
+            switch ((int)(height / DisplayPixelLayerDepth.BASEHEIGHT))
             {
                 case 0: layer = DisplayLayer.MapLayer0Tiles; break;
                 case 1: layer = DisplayLayer.MapLayer1Tiles; break;
@@ -598,7 +598,7 @@ namespace MiraTro
                             this.MapTileItems[currentIndex].Position = new Vector2(mapX * 16.0f + (offsetXMultiplier * 8.0f), mapY * 4.0f);
 
                             // Height in virtual 3d map coordinates [0 - 27] (Always ads up to 7/16/7)
-                            this.MapTileItems[currentIndex].Height = layer * 7;
+                            this.MapTileItems[currentIndex].Height = layer * DisplayPixelLayerDepth.BASEHEIGHT;
 
                             // Pixel Size of the Position aabb
                             this.MapTileItems[currentIndex].PixelSize = new int[] { 16, 16 };

@@ -548,7 +548,7 @@ namespace MiraTro
 			playerShadowSprites[4].Visible = false;
 
 			// show player shadow from current map height
-			int currentMapHeightIndex = (int)(levelManager.PlayerMapHeight / 7);
+			int currentMapHeightIndex = (int)(levelManager.PlayerMapHeight / DisplayPixelLayerDepth.BASEHEIGHT);
 			// Height 20 gives index 20 / 7 = 2, the third shadow.
 			playerShadowSprites[currentMapHeightIndex].Visible = true;
 		}

@@ -105,7 +105,7 @@ namespace MiraTro
         private DisplayLayer FindTileLayerForHeight(float height)
         {
             DisplayLayer layer = DisplayLayer.MapLayer0Tiles;
-            int index = (int)(height / 7);
+            int index = (int)(height / DisplayPixelLayerDepth.BASEHEIGHT);
             if (index < 0 || index > 4)
             {
                 layer = DisplayLayer.MapLayer0Tiles;
